@@ -129,7 +129,7 @@ namespace Bribenia.DNS {
                 queryStream.WriteByte( 0x00 );
 
                 // A trailing dot leaves an empty last label, which is written as the zero
-                // terminator; without one, a name such as "example.com" gets no terminator.
+                // terminator; without one, the terminator is written after the loop.
                 string[] labels = qName.Split( '.' );
 
                 for ( int i = 0; i < labels.Length; i++ ) {
@@ -150,6 +150,9 @@ namespace Bribenia.DNS {
                     if ( numBytes > 0 )
                         queryStream.Write( Encoding.ASCII.GetBytes( label ), 0, numBytes );
                 }
+
+                if ( labels[ labels.Length - 1 ].Length > 0 )
+                    queryStream.WriteByte( 0x00 );
 
                 // QTYPE
                 int recordType = ( ushort )qType;
@@ -234,10 +237,10 @@ namespace Bribenia.DNS {
                     // Extract all queries
                     for ( int i = 0; i < qdCount; i++ ) {
                         string qDomain = string.Join( ".", ReadLabels( recvStream ) );
-                        var qType = ( DNSRecordType )( ushort )( recvStream.ReadByte() << 8 | recvStream.ReadByte() );
+                        var queryType = ( DNSRecordType )( ushort )( recvStream.ReadByte() << 8 | recvStream.ReadByte() );
                         int qClass = recvStream.ReadByte() << 8 | recvStream.ReadByte();
 
-                        queries.Add( new DNSQuery( qDomain, qType, qClass ) );
+                        queries.Add( new DNSQuery( qDomain, queryType, qClass ) );
                     }
 
                     // Extract all answers

@@ -13,9 +13,6 @@ using System.Windows.Forms;
 using Bribenia.Audio;
 using Bribenia.Audio.Encoding;
 using Bribenia.Audio.Encoding.Attributes;
-using Bribenia.Core;
-using Bribenia.Core.Formatting;
-using Bribenia.Core.Utils;
 
 namespace Bribenia.Exporting
 {
@@ -181,8 +178,8 @@ namespace Bribenia.Exporting
             // The animation length reuses INITIAL_WIDTH (200) as its duration value over 30
             // frames. A width or height of -1 leaves that dimension as it is.
             this.ResizeTo(width, height, true, onFinish: onFinish,
-                animLength: INITIAL_WIDTH, animFrames: 30,
-                timing: FormBase.TimingInOutSine, onFrame: onFrame);
+                duration: INITIAL_WIDTH, frameRate: 30,
+                timingFunc: FormBase.TimingInOutSine, onFrame: onFrame);
         }
 
         public void ClearControls()
@@ -269,7 +266,7 @@ namespace Bribenia.Exporting
             // Formats without tag support skip this screen. The direction is inferred from
             // BackAction: if the user came back from the parameters screen, BackAction still
             // points here, so go on back to encoder selection; otherwise go forward.
-            if (this.EncoderInfo.SupportedTagFields == AudioEncoderTagType.None)
+            if (this.EncoderInfo.SupportedTagFields == AudioEncodeTagFields.None)
             {
                 if (this.BackAction == this.ShowEncodeTags)
                 {

@@ -7,7 +7,7 @@ namespace Bribenia.Forms.Controls
 {
     public class FileTreeSelectionItem : ITreeSelectionItem
     {
-        public static IEnumerable<ITreeSelectionItem> FromPath(string path, string[] exts = null)
+        public static IEnumerable<ITreeSelectionItem> FromPath(string path, params string[] exts)
         {
             return FromPath(path, null, exts);
         }

@@ -52,7 +52,7 @@ public class BASSWAVEEncoder : BASSAudioEncoder
         // BaseFlags; the bit depth below is then ORed in on top.
         var flags = 0b1100000 | BaseFlags;
 
-        // Each depth sets its own low bits. NotSelected and any unlisted value get the same bits,
+        // Each depth sets its own low bits. Auto and any unlisted value get the same bits,
         // so a bit depth is always given.
         flags |= encodeParams!.BitDepth switch
         {
@@ -60,7 +60,7 @@ public class BASSWAVEEncoder : BASSAudioEncoder
             BASSWAVEEncodeParams.WAVEBitDepth.BD16Bit     => 0b0000100,
             BASSWAVEEncodeParams.WAVEBitDepth.BD24Bit     => 0b0000110,
             BASSWAVEEncodeParams.WAVEBitDepth.BD32Bit     => 0b0001000,
-            BASSWAVEEncodeParams.WAVEBitDepth.NotSelected => 0b0001110,
+            BASSWAVEEncodeParams.WAVEBitDepth.Auto        => 0b0001110,
             _ => 0b0001110
         };
 

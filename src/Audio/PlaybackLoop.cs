@@ -1,0 +1,9 @@
+namespace Bribenia.Audio
+{
+    public enum PlaybackLoop
+    {
+        No,
+        Single,
+        All,
+    }
+}

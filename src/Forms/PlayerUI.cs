@@ -209,12 +209,13 @@ namespace Bribenia.Forms
             UpdateButton.Click += (s, e) => AboutWindow.Display(this, "update");
             MainSplitContainer.Panel1.Controls.Add(UpdateButton);
 
+            // SplitterDistance is Panel1's width, which Mono sets only at the next layout pass.
             DeviceSelection = new ComboBox()
             {
                 Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right | AnchorStyles.Bottom,
                 DropDownStyle = ComboBoxStyle.DropDownList,
                 Location = new Point(AboutButton.Left + 1, (AboutButton.Top * 2) + AboutButton.Height),
-                Size = new Size(MainSplitContainer.Panel1.Width - (AboutButton.Left * 2), 23),
+                Size = new Size(MainSplitContainer.SplitterDistance - (AboutButton.Left * 2), 23),
                 TabIndex = 100,
             };
             DeviceSelection.SelectedIndexChanged += DeviceSelection_SelectedIndexChanged;

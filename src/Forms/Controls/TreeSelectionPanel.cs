@@ -55,9 +55,10 @@ namespace Bribenia.Forms.Controls
         }
 
         /// <summary>
-        /// Reads the tree again from GetRootItems.
+        /// Reads the tree again from GetRootItems. It hides Control.Refresh, which Windows Forms
+        /// itself calls to repaint.
         /// </summary>
-        public override void Refresh()
+        public new void Refresh()
         {
             LoadNodes(Tree.Nodes, GetRootItems?.Invoke());
             base.Refresh();

@@ -24,7 +24,7 @@ namespace Bribenia.About {
 
             var close = new Button { Text = "Close", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
             var text = new TextBox {
-                Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill,
+                Multiline = true, ReadOnly = true, TabStop = false, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill,
                 Text = (page == "update" ? UpdateText() : page == "changelog" ? ChangeLogText() : AboutText()).Replace("\n", Environment.NewLine),
             };
             Controls.Add(text);

@@ -62,14 +62,14 @@ namespace Bribenia.Audio.Encoding
     }
 
     /// <summary>
-    /// The values of an enum field that carry an option name, in the enum's order.
+    /// The values of an enum field from the least to the greatest, each under its option name, or
+    /// its own name where it has none.
     /// </summary>
     public EnumOption[] GetEnumOptions()
     {
       return Enum.GetValues(this.PropertyType).Cast<object>()
-        .Select(v => new { Value = v, Attribute = this.PropertyType.GetField(Enum.GetName(this.PropertyType, v)).GetCustomAttribute<AudioEncodeParamOptionNameAttribute>() })
-        .Where(o => o.Attribute != null)
-        .Select(o => new EnumOption(o.Value, o.Attribute.Name))
+        .OrderBy(v => Convert.ToInt64(v))
+        .Select(v => new EnumOption(v, this.PropertyType.GetField(Enum.GetName(this.PropertyType, v)).GetCustomAttribute<AudioEncodeParamOptionNameAttribute>()?.Name ?? Enum.GetName(this.PropertyType, v)))
         .ToArray();
     }
 

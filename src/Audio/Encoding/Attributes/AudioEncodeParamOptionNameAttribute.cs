@@ -3,7 +3,7 @@ namespace Bribenia.Audio.Encoding.Attributes
   using System;
 
   /// <summary>
-  /// Offers an enum value as an option, shown under this name; values without it are not offered.
+  /// The name under which an enum value is offered; a value without it shows its own name.
   /// </summary>
   [AttributeUsage(AttributeTargets.Field)]
   public sealed class AudioEncodeParamOptionNameAttribute : Attribute

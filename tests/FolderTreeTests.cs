@@ -42,6 +42,35 @@ namespace Bribenia.Tests
             }
         }
 
+        static void Drop(Control target, params string[] paths) =>
+            typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[]
+            {
+                new DragEventArgs(new DataObject(DataFormats.FileDrop, paths), 0, 0, 0, DragDropEffects.Link, DragDropEffects.Link)
+            });
+
+        [Fact]
+        public void DroppingAFolderOnAPanelMakesItTheRootAndDroppingFilesOpensThem()
+        {
+            string folder = TestSupport.NewFolder();
+            string midi = TestSupport.WriteMidi(Path.Combine(folder, "song.mid"), 3);
+            using (var context = TestSupport.NewContext())
+            using (var window = new PlayerUI(context))
+            {
+                window.Show();
+                var midiPanel = TestSupport.Find<Button>(window, b => b.Text == "Open Midi").Parent.Parent;
+                Drop(midiPanel.Parent, folder);
+                Assert.Equal(folder, context.MidiDirectory);
+                Assert.Equal("song", TestSupport.Find<TreeView>(midiPanel).Nodes[0].Text);
+
+                var soundFontPanel = TestSupport.Find<Button>(window, b => b.Text == "Open Soundfont").Parent.Parent;
+                Drop(soundFontPanel.Parent, midi, TestSupport.SoundFont);
+                Assert.Equal(midi, context.Playback.Track.LocalPath);
+                Assert.Equal(TestSupport.SoundFont, Assert.Single(context.Playback.SoundFonts).LocalPath);
+                Assert.True(context.Playback.IsPlaying);
+                window.Close();
+            }
+        }
+
         /// <summary>
         /// With "load paired soundfonts", Open Midi loads the soundfont of the same relative path.
         /// </summary>

@@ -83,7 +83,8 @@ static __thread int err;
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static struct { const char *name, *driver; DWORD flags; int init; } devs[3] = {
     { "No sound", NULL, 1, 0 }, { "Default", "null", 3, 0 }, { "Null output", "null", 1, 0 } };
-static int cur_dev = -1, clock_started;
+static int cur_dev = -1, clock_started, clock_stop;
+static pthread_t clock_thread;
 static Stream *streams;
 static Enc *encs;
 static Font *fonts;
@@ -359,12 +360,23 @@ static void *clock_main(void *arg)
         struct timespec ts = { 0, 10000000 };
         nanosleep(&ts, NULL);
         LOCK();
+        if (clock_stop) { UNLOCK(); break; }
         double now = now_sec();
         for (Stream *s = streams; s; s = s->next)
             if (s->state == ST_PLAYING && !(s->flags & STREAM_DECODE)) advance(s, now);
         UNLOCK();
     }
     return arg;
+}
+
+/* The runtime unloads the library at exit: the clock must leave its code first. */
+__attribute__((destructor)) static void stop_clock(void)
+{
+    if (!clock_started) return;
+    LOCK();
+    clock_stop = 1;
+    UNLOCK();
+    pthread_join(clock_thread, NULL);
 }
 
 /* ---- encoders ---- */
@@ -487,10 +499,8 @@ BOOL BASS_Init(int device, DWORD freq, DWORD flags, void *win, void *clsid)
     if (device == -1) device = 1;
     if (device < 0 || device > 2) BAIL(E_DEVICE, FALSE);
     if (devs[device].init) BAIL(E_ALREADY, FALSE);
-    if (!clock_started) {              /* the null output's clock, detached, runs for good */
-        pthread_t t;
-        if (pthread_create(&t, NULL, clock_main, NULL)) BAIL(E_UNKNOWN, FALSE);
-        pthread_detach(t);
+    if (!clock_started) {              /* the null output's clock, runs until the library unloads */
+        if (pthread_create(&clock_thread, NULL, clock_main, NULL)) BAIL(E_UNKNOWN, FALSE);
         clock_started = 1;
     }
     devs[device].init = 1;

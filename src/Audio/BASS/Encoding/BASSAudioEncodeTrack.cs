@@ -10,21 +10,11 @@ namespace Bribenia.Audio.BASS.Encoding;
 /// </summary>
 public class BASSAudioEncodeTrack : IAudioEncodeTrack
 {
-    const int BASS_POS_BYTE = 0;
     const int BASS_ERROR_ENDED = 45;
     const int BLOCK_SIZE = 65536;
 
     [DllImport("bass")]
     static extern int BASS_ChannelGetData(int handle, [Out] byte[] buffer, int length);
-
-    [DllImport("bass")]
-    static extern long BASS_ChannelGetLength(int handle, int mode);
-
-    [DllImport("bass")]
-    static extern long BASS_ChannelGetPosition(int handle, int mode);
-
-    [DllImport("bass")]
-    static extern bool BASS_ChannelSetPosition(int handle, long pos, int mode);
 
     [DllImport("bass")]
     static extern int BASS_ErrorGetCode();
@@ -62,9 +52,10 @@ public class BASSAudioEncodeTrack : IAudioEncodeTrack
         IsEncoding = true;
         try
         {
-            if (!BASS_ChannelSetPosition(handle, 0, BASS_POS_BYTE) || !BASS_Encode_SetPaused(EncoderHandle, false))
+            Track.Position = TimeSpan.Zero;
+            if (!BASS_Encode_SetPaused(EncoderHandle, false))
                 BASSHelpers.ThrowOnError();
-            var length = BASS_ChannelGetLength(handle, BASS_POS_BYTE);
+            var length = Track.Duration.Ticks;
             var buffer = new byte[BLOCK_SIZE];
             while (!WasCancelled)
             {
@@ -77,7 +68,7 @@ public class BASSAudioEncodeTrack : IAudioEncodeTrack
                 // The encoder stopped by itself, e.g. its output could not be written.
                 if (BASS_Encode_IsActive(EncoderHandle) == 0)
                     return false;
-                progress?.Invoke(BASS_ChannelGetPosition(handle, BASS_POS_BYTE), length);
+                progress?.Invoke(Track.Position.Ticks, length);
             }
             return !WasCancelled && BASS_Encode_IsActive(EncoderHandle) != 0;
         }

@@ -37,8 +37,6 @@ enum { ST_STOPPED = 0, ST_PLAYING = 1, ST_PAUSED = 3 };
 #define MIDI_NOFX 0x2000
 #define ATTRIB_VOL 2
 #define ATTRIB_MIDI_SPEED 0x12008
-#define DATA_FLOAT 0x40000000
-#define ENC_NOHEAD 1
 #define ENC_PAUSE 32
 #define ENC_PCM 64
 #define ENC_AIFF 0x4000
@@ -70,7 +68,7 @@ typedef struct Stream {
 typedef struct Enc {
     DWORD handle;
     Stream *s;
-    int paused, dead, reaped, bits, isfloat, aiff, nohead, fd;
+    int paused, dead, reaped, bits, isfloat, aiff, fd;
     FILE *f;                           /* WAV/AIFF file, or NULL for a pipe to a tool */
     pid_t pid;
     QWORD bytes;
@@ -456,11 +454,9 @@ static void enc_stop(Enc *e)
 {
     Enc **pp = &encs;
     if (e->f) {
-        if (!e->nohead) {
-            unsigned char h[96];
-            size_t n = make_header(e, h);
-            if (fseek(e->f, 0, SEEK_SET) || fwrite(h, 1, n, e->f) != n) e->dead = 1;
-        }
+        unsigned char h[96];
+        size_t n = make_header(e, h);
+        if (fseek(e->f, 0, SEEK_SET) || fwrite(h, 1, n, e->f) != n) e->dead = 1;
         fclose(e->f);
     } else {
         int st;
@@ -666,7 +662,7 @@ DWORD BASS_ChannelGetData(DWORD handle, void *buffer, DWORD length)
 {
     GET_STREAM(handle, (DWORD)-1);
     if (!(s->flags & STREAM_DECODE) || (length & 0x80000000u)) BAIL(E_NOTAVAIL, (DWORD)-1);
-    int isfloat = (s->flags & SAMPLE_FLOAT) || (length & DATA_FLOAT);
+    int isfloat = !!(s->flags & SAMPLE_FLOAT);
     long want = (length & 0x0FFFFFFF) / (isfloat ? 8 : 4), done = 0, n;
     unsigned char *out = buffer;
     if (s->ended) BAIL(E_ENDED, (DWORD)-1);
@@ -717,16 +713,11 @@ DWORD BASS_MIDI_StreamCreateFile(BOOL mem, const void *file, QWORD offset, QWORD
     Stream *s;
     LOCK();
     if (cur_dev < 0) BAIL(E_INIT, 0);
-    if (mem) {
-        if (!file || !length) BAIL(E_ILLPARAM, 0);
-        if (!(data = malloc(length))) BAIL(E_MEM, 0);
-        memcpy(data, (const char *)file + offset, len = length);
-    } else {
-        char *path = to_utf8(file, flags & BASS_UNICODE);
-        e = path ? read_file(path, offset, length, &data, &len) : E_FILEOPEN;
-        free(path);
-        if (e) BAIL(e, 0);
-    }
+    if (mem) BAIL(E_NOTAVAIL, 0);      /* only files are opened */
+    char *path = to_utf8(file, flags & BASS_UNICODE);
+    e = path ? read_file(path, offset, length, &data, &len) : E_FILEOPEN;
+    free(path);
+    if (e) BAIL(e, 0);
     if (len >= 12 && !memcmp(data, "RIFF", 4) && !memcmp(data + 8, "RMID", 4)) {   /* SMF in "data" */
         while (off + 8 <= len && memcmp(data + off, "data", 4)) {
             n = le32(data + off + 4);
@@ -797,10 +788,8 @@ BOOL BASS_MIDI_FontFree(DWORD handle)
 
 BOOL BASS_MIDI_StreamSetFonts(DWORD handle, const void *list, DWORD count)
 {
-    size_t stride = count & 0x1000000 ? 24 : sizeof(BASS_MIDI_FONT);   /* BASS_MIDI_FONT_EX */
     int *ids, e = E_OK;
-    count &= 0xFFFFFF;
-#define FONT_AT(i) find_font(*(const DWORD *)((const char *)list + (i) * stride))
+#define FONT_AT(i) find_font(((const BASS_MIDI_FONT *)list)[i].font)
     GET_STREAM(handle, FALSE);
     if (count && !list) BAIL(E_ILLPARAM, FALSE);
     for (DWORD i = 0; i < count; i++) if (!FONT_AT(i)) BAIL(E_HANDLE, FALSE);
@@ -835,16 +824,13 @@ DWORD BASS_Encode_Start(DWORD handle, const void *cmdline, DWORD flags, void *pr
     if (!e) { if (f) fclose(f); BAIL(f ? E_MEM : E_CREATE, 0); }
     e->f = f;
     e->aiff = !!(flags & ENC_AIFF);
-    e->nohead = flags & ENC_NOHEAD;
     if (!(e->bits = bits[(flags & 0xE) >> 1])) {   /* FP_AUTO: keep the channel's format */
         e->isfloat = !!(s->flags & SAMPLE_FLOAT);
         e->bits = e->isfloat ? 32 : 16;
     }
-    if (!e->nohead) {
-        unsigned char h[96];
-        size_t n = make_header(e, h);
-        if (fwrite(h, 1, n, f) != n) e->dead = 1;
-    }
+    unsigned char h[96];
+    size_t n = make_header(e, h);
+    if (fwrite(h, 1, n, f) != n) e->dead = 1;
     DONE(e->handle);
 }
 

@@ -9,6 +9,8 @@ namespace Bribenia {
     public static class NativeLibrary {
         private const int RTLD_NOW = 2;
 
+        private static bool OnWindows => RuntimeInfo.IsWinNT || RuntimeInfo.IsWin9x;
+
         [DllImport("kernel32", EntryPoint = "LoadLibraryW", CharSet = CharSet.Unicode)]
         private static extern IntPtr LoadLibrary(string fileName);
 
@@ -25,13 +27,13 @@ namespace Bribenia {
         /// The platform's file name for a library: "bass.dll" on Windows, "libbass.so" elsewhere.
         /// </summary>
         public static string FilePath(string name) =>
-            RuntimeInfo.IsWinNT || RuntimeInfo.IsWin9x ? name + ".dll" : "lib" + name + ".so";
+            OnWindows ? name + ".dll" : "lib" + name + ".so";
 
         /// <returns>The library's handle, or IntPtr.Zero when it could not be loaded.</returns>
         public static IntPtr Load(string name) {
             string path = Path.Combine(RuntimeInfo.LibraryPath, FilePath(name));
             try {
-                return RuntimeInfo.IsWinNT || RuntimeInfo.IsWin9x ? LoadLibrary(path) : dlopen(path, RTLD_NOW);
+                return OnWindows ? LoadLibrary(path) : dlopen(path, RTLD_NOW);
             }
             catch (DllNotFoundException) {
                 return IntPtr.Zero;
@@ -39,7 +41,7 @@ namespace Bribenia {
         }
 
         public static void Free(IntPtr handle) {
-            if (RuntimeInfo.IsWinNT || RuntimeInfo.IsWin9x)
+            if (OnWindows)
                 FreeLibrary(handle);
             else
                 dlclose(handle);

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using Bribenia.Audio;
 using Bribenia.Audio.BASS;
 using Bribenia.Audio.BASS.Encoding.FLAC;
@@ -10,6 +11,7 @@ using Bribenia.Audio.BASS.Encoding.Ogg;
 using Bribenia.Audio.BASS.Encoding.Opus;
 using Bribenia.Audio.BASS.Encoding.WAVE;
 using Bribenia.Audio.Encoding;
+using Bribenia.Exporting;
 using Xunit;
 
 namespace Bribenia.Tests
@@ -139,6 +141,24 @@ namespace Bribenia.Tests
                 Assert.False(failed.StartEncode(null));
                 Assert.False(failed.WasCancelled);
             }
+        }
+
+        [Fact]
+        public void EnterOnTheTagsScreenShowsTheParameters()
+        {
+            var window = new ExportWindow(Player, Player.LoadTrack(Path.Combine(Folder, "song.mid"), true));
+            window.Show();
+            Assert.True(TestSupport.WaitFor(() => window.Controls.OfType<Button>().Any(b => b.Text == "MP3")));
+            window.Controls.OfType<Button>().First(b => b.Text == "MP3").PerformClick();
+            Assert.True(TestSupport.WaitFor(() => window.ActiveControl is TextBox));
+            // The message loop hands a key press to the focused control this way.
+            var enter = Message.Create(window.ActiveControl.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);
+            Assert.True(window.ActiveControl.PreProcessMessage(ref enter));
+            // The screen's controls come when its resize animation ends.
+            Assert.True(TestSupport.WaitFor(() => window.Text == "Selecting MP3 parameters..." && window.Controls.Count > 0));
+            // The window shrinks, then closes and disposes itself.
+            window.Close();
+            Assert.True(TestSupport.WaitFor(() => window.IsDisposed));
         }
 
         [Fact]

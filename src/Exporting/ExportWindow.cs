@@ -89,6 +89,17 @@ namespace Bribenia.Exporting
             return button;
         }
 
+        // Mono makes the accept button the active control before clicking it, and that throws for
+        // the hidden button, which is on no form; a focused button still takes Enter as its own
+        // click.
+        protected override bool ProcessDialogKey(Keys keyData)
+        {
+            if (keyData != Keys.Enter || this.ActiveControl is Button)
+                return base.ProcessDialogKey(keyData);
+            this.AcceptButton.PerformClick();
+            return true;
+        }
+
         protected override void Dispose(bool disposing)
         {
             // Cleared before disposal so no navigation delegate can run on a form that is being
@@ -185,6 +196,9 @@ namespace Bribenia.Exporting
         public void ClearControls()
         {
             this.Controls.Clear();
+            // Mono leaves the keyboard focus on the removed control, where Enter and Escape would
+            // not reach this form.
+            this.Focus();
             // Forces a repaint so the old screen disappears before the resize animation starts.
             this.Update();
         }
@@ -483,11 +497,11 @@ namespace Bribenia.Exporting
             this.BackAction = this.ShowEncodeFailed;
             this.NextAction = () =>
             {
-                // On NT, Explorer opens with the output file selected. Otherwise the file itself
-                // is opened with its associated program.
+                // On NT, Explorer opens with the output file selected. Otherwise the desktop's
+                // opener opens the file with its associated program.
                 if (RuntimeInfo.IsWinNT)
                     Process.Start("explorer.exe", $"/select,\"{this.EncodeParams.Path}\"");
-                else Process.Start(this.EncodeParams.Path);
+                else Process.Start("xdg-open", $"\"{this.EncodeParams.Path}\"");
                 this.Close();
             };
 

@@ -629,16 +629,6 @@ BOOL BASS_ChannelSetAttribute(DWORD handle, DWORD attrib, float value)
     DONE(TRUE);
 }
 
-BOOL BASS_ChannelGetAttribute(DWORD handle, DWORD attrib, float *value)
-{
-    GET_STREAM(handle, FALSE);
-    if (!value) BAIL(E_ILLPARAM, FALSE);
-    if (attrib == ATTRIB_VOL) *value = s->vol;
-    else if (attrib == ATTRIB_MIDI_SPEED) *value = (float)s->speed;
-    else BAIL(E_ILLTYPE, FALSE);
-    DONE(TRUE);
-}
-
 DWORD BASS_ChannelFlags(DWORD handle, DWORD flags, DWORD mask)
 {
     GET_STREAM(handle, (DWORD)-1);

@@ -149,7 +149,7 @@ namespace Bribenia.Tests
             var window = new ExportWindow(Player, Player.LoadTrack(Path.Combine(Folder, "song.mid"), true));
             window.Show();
             Assert.True(TestSupport.WaitFor(() => window.Controls.OfType<Button>().Any(b => b.Text == "MP3")));
-            window.Controls.OfType<Button>().First(b => b.Text == "MP3").PerformClick();
+            TestSupport.Find<Button>(window, b => b.Text == "MP3").PerformClick();
             Assert.True(TestSupport.WaitFor(() => window.ActiveControl is TextBox));
             // The message loop hands a key press to the focused control this way.
             var enter = Message.Create(window.ActiveControl.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);

@@ -195,7 +195,7 @@ namespace Bribenia {
                 timingFunc = TimingLinear;
             // The interval comes from ANIM_DURATION, not duration, so duration only sets how many
             // frames run. With the defaults, 1000 / 30 gives 33 ms per frame and a step of 0.033,
-            // about 31 frames. A frameRate of zero throws DivideByZeroException here.
+            // 32 frames, the last at 1. A frameRate of zero throws DivideByZeroException here.
             int timeout       = ANIM_DURATION / frameRate;
             var time          = 0.0;
             var period        = (double) timeout / duration;
@@ -222,13 +222,17 @@ namespace Bribenia {
                         time += period;
                         // Calculate how long it took to run onFrame.
                         waitFor = timeout - (int) watch.ElapsedMilliseconds;
-                    } while (time < 1);
+                        // The frame before may have fallen short of 1, so one more runs at 1.
+                    } while (time - period < 1);
                     watch.Stop();
+                }
+                catch (InvalidOperationException) when (IsDisposed) {
+                    // The window was closed during the animation, so its frames stop here.
                 }
                 finally {
                     // This property may get referenced by the main thread.
                     AnimationIsRunning = false;
-                    if (onFinish != null)
+                    if (onFinish != null && !IsDisposed)
                         Invoke(onFinish);
                 };
             }) {

@@ -143,13 +143,22 @@ namespace Bribenia.Tests
             }
         }
 
-        [Fact]
-        public void EnterOnTheTagsScreenShowsTheParameters()
+        /// <summary>
+        /// Opens the export window as the program does, and picks the encoder in its list.
+        /// </summary>
+        ExportWindow ChooseEncoder(string name)
         {
             var window = new ExportWindow(Player, Player.LoadTrack(Path.Combine(Folder, "song.mid"), true));
             window.Show();
-            Assert.True(TestSupport.WaitFor(() => window.Controls.OfType<Button>().Any(b => b.Text == "MP3")));
-            TestSupport.Find<Button>(window, b => b.Text == "MP3").PerformClick();
+            Assert.True(TestSupport.WaitFor(() => window.Controls.OfType<Button>().Any(b => b.Text == name)));
+            TestSupport.Find<Button>(window, b => b.Text == name).PerformClick();
+            return window;
+        }
+
+        [Fact]
+        public void EnterOnTheTagsScreenShowsTheParameters()
+        {
+            var window = ChooseEncoder("MP3");
             Assert.True(TestSupport.WaitFor(() => window.ActiveControl is TextBox));
             // The message loop hands a key press to the focused control this way.
             var enter = Message.Create(window.ActiveControl.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);
@@ -159,6 +168,38 @@ namespace Bribenia.Tests
             // The window shrinks, then closes and disposes itself.
             window.Close();
             Assert.True(TestSupport.WaitFor(() => window.IsDisposed));
+        }
+
+        [Fact]
+        public void AnEncodeThatCannotStartShowsTheFailure()
+        {
+            var window = ChooseEncoder("WAV");
+            Assert.True(TestSupport.WaitFor(() => window.Text == "Selecting WAV parameters..." && window.Controls.Count > 0));
+            TestSupport.Find<TextBox>(window).Text = Path.Combine(Folder, "missing", "out.wav");
+            TestSupport.Find<Button>(window, b => b.Text == "Start Encode").PerformClick();
+            Assert.True(TestSupport.WaitFor(() => window.Text == "Encode failed" && window.Controls.Count > 0));
+            Assert.Equal("Was unable to create file.", TestSupport.Find<Label>(window).Text);
+            window.Close();
+            Assert.True(TestSupport.WaitFor(() => window.IsDisposed));
+        }
+
+        [Fact]
+        public void AnimationsEndAtTheirSizeAndStopWithTheWindow()
+        {
+            var window = new ExportWindow(Player, Player.LoadTrack(Path.Combine(Folder, "song.mid"), true));
+            window.Show();
+            Assert.True(TestSupport.WaitFor(() => window.Controls.Count > 0));
+            bool finished = false;
+            window.ResizeTo(700, 500, onFinish: () => finished = true);
+            Assert.True(TestSupport.WaitFor(() => finished));
+            Assert.Equal(new System.Drawing.Size(700, 500), window.ClientSize);
+
+            // Closed in the middle of a screen change, the animation's thread ends quietly.
+            window.ShowEncoderSelection();
+            window.ForceClose();
+            Assert.True(window.IsDisposed);
+            // Half a second of the message loop, where the animation's next frames would run.
+            Assert.False(TestSupport.WaitFor(() => false, 500));
         }
 
         [Fact]

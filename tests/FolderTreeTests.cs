@@ -53,6 +53,7 @@ namespace Bribenia.Tests
         {
             string folder = TestSupport.NewFolder();
             string midi = TestSupport.WriteMidi(Path.Combine(folder, "song.mid"), 3);
+            File.WriteAllText(Path.Combine(folder, "packed.gz"), "");
             using (var context = TestSupport.NewContext())
             using (var window = new PlayerUI(context))
             {
@@ -60,7 +61,8 @@ namespace Bribenia.Tests
                 var midiPanel = TestSupport.Find<Button>(window, b => b.Text == "Open Midi").Parent.Parent;
                 Drop(midiPanel.Parent, folder);
                 Assert.Equal(folder, context.MidiDirectory);
-                Assert.Equal("song", TestSupport.Find<TreeView>(midiPanel).Nodes[0].Text);
+                // The same kinds of file as at start, compressed ones included.
+                Assert.Equal(new[] { "packed", "song" }, Nodes(TestSupport.Find<TreeView>(midiPanel).Nodes).Select(n => n.Text));
 
                 var soundFontPanel = TestSupport.Find<Button>(window, b => b.Text == "Open Soundfont").Parent.Parent;
                 Drop(soundFontPanel.Parent, midi, TestSupport.SoundFont);

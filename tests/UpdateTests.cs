@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Bribenia.About;
 using Bribenia.Forms;
@@ -68,6 +74,34 @@ namespace Bribenia.Tests
             StopServer();
             Assert.False(MwUpdate.TryGetUpdateInfo(out _));
             Assert.StartsWith("The update check failed", AboutWindow.UpdateText());
+        }
+
+        /// <summary>
+        /// A resolver's answer through a CNAME: the TXT record's name points into the CNAME's data,
+        /// "v9" and then a pointer to "update.bribenia.example" in the question.
+        /// </summary>
+        [Fact]
+        public void UpdateCheckReadsAnAnswerFoundThroughAnAlias()
+        {
+            using (var server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 53)))
+            {
+                var reply = Task.Run(() =>
+                {
+                    var peer = new IPEndPoint(IPAddress.Any, 0);
+                    byte[] query = server.Receive(ref peer);
+                    var packet = new List<byte>(query.Take(2)) { 0x81, 0x80, 0, 1, 0, 2, 0, 0, 0, 0 };
+                    packet.AddRange(query.Skip(12));
+                    int alias = packet.Count + 12;
+                    packet.AddRange(new byte[] { 0xC0, 12, 0, 5, 0, 1, 0, 0, 0, 60, 0, 5, 2, (byte)'v', (byte)'9', 0xC0, 19 });
+                    packet.AddRange(new byte[] { 0xC0, (byte)alias, 0, 16, 0, 1, 0, 0, 0, 60, 0, 6, 5 });
+                    packet.AddRange(Encoding.ASCII.GetBytes("9.1.0"));
+                    server.Send(packet.ToArray(), packet.Count, peer);
+                });
+                MwUpdate.DnsServer = "127.0.0.1";
+                Assert.True(MwUpdate.TryGetUpdateInfo(out MwUpdateInfo info));
+                Assert.Equal(new Version(9, 1, 0), info.Version);
+                reply.Wait();
+            }
         }
 
         [Fact]

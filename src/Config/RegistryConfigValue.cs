@@ -48,7 +48,7 @@ namespace Bribenia.Config
 
         public double GetFloat()
         {
-            if (!(Value is byte[] array))
+            if (!(Value is byte[] array) || array.Length < sizeof(double))
                 return 0;
             return BitConverter.ToDouble(array, 0);
         }

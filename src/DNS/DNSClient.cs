@@ -274,9 +274,9 @@ namespace Bribenia.DNS {
         }
 
         /// <summary>
-        /// Reads one name as labels, following at most one compression pointer at its start; a
-        /// pointer met after ordinary labels is not followed. The result always ends with an empty
-        /// label, so joining with "." gives a trailing dot.
+        /// Reads one name as labels, following the compression pointers at its start and after
+        /// ordinary labels. The result always ends with an empty label, so joining with "." gives
+        /// a trailing dot.
         /// </summary>
         private static string[] ReadLabels( Stream stream ) {
             // get this off the label length/pointer
@@ -317,6 +317,18 @@ namespace Bribenia.DNS {
                     // We reached the end of the label.
                     labels.Add( string.Empty );
                     break;
+                }
+
+                // A pointer after ordinary labels carries on with the rest of the name elsewhere;
+                // parsing resumes after the first pointer's two bytes.
+                if ( ( labelLength & 0xc0 ) == 0xc0 ) {
+                    int target = ( labelLength & 0x3F ) << 8 | stream.ReadByte();
+                    if ( !pointer )
+                        offsetBackTo = stream.Position;
+                    pointer = true;
+                    stream.Seek( target, SeekOrigin.Begin );
+                    labelLength = stream.ReadByte();
+                    continue;
                 }
 
                 if ( labelLength > 63 )

@@ -374,9 +374,9 @@ namespace Bribenia.Exporting
             Button[] navButtons = null;
 
             navButtons = this.CreateButtons("Start Encode");
-            // Starts disabled. validateNext re-enables it after each input change once
-            // ValidateParams passes.
-            navButtons[BUTTON_NEXT].Enabled = false;
+            // Enabled only when the parameters already pass, as on a return through Try again;
+            // validateNext updates it after each input change.
+            navButtons[BUTTON_NEXT].Enabled = this.EncodeParams.ValidateParams();
             controls.AddRange(navButtons);
             height += navButtons[BUTTON_NEXT].Height;
 
@@ -431,7 +431,18 @@ namespace Bribenia.Exporting
             }
 
             this.EncodeTrack?.Dispose();
-            this.EncodeTrack = this.Encoder.CreateEncodeTrack(this.Track, this.EncodeParams);
+            try
+            {
+                this.EncodeTrack = this.Encoder.CreateEncodeTrack(this.Track, this.EncodeParams);
+            }
+            catch (Exception ex)
+            {
+                // A destination that cannot be created fails here, before the encode runs.
+                this.EncodeTrack = null;
+                this.EncodeException = ex;
+                this.ShowEncodeFailed();
+                return;
+            }
 
             this.NextAction?.Invoke();
         }

@@ -417,10 +417,9 @@ namespace Bribenia.Forms
             ReverbChorusToggle.Checked = ctx.Playback.ReverbChorus;
             ReverbChorusToggle.Click += (s, e) => ctx.Playback.ReverbChorus = ReverbChorusToggle.Checked;
 
-            // With ThreeState off, a click only toggles Checked and Unchecked. Indeterminate
-            // ("repeat all") can only come from the stored Loop value set just below, and a click
-            // from it goes to Unchecked.
-            RepeatTrackToggle.ThreeState = false;
+            // With ThreeState on, clicks go through all three states: Unchecked (off), Checked
+            // (repeat track) and Indeterminate (repeat all). The stored Loop value sets the first.
+            RepeatTrackToggle.ThreeState = true;
             RepeatTrackToggle.CheckState = ctx.Playback.Loop switch
             {
                 PlaybackLoop.Single => CheckState.Checked,
@@ -494,7 +493,7 @@ namespace Bribenia.Forms
             }
             // The directory is stored inside the lambda, so Context.MidiDirectory changes only
             // when the panel calls GetRootItems, which Refresh does next.
-            MidiSelectionPanel.GetRootItems = () => FileTreeSelectionItem.FromPath(Context.MidiDirectory = path, "midi", "mid", "rmi", "kar");
+            MidiSelectionPanel.GetRootItems = () => FileTreeSelectionItem.FromPath(Context.MidiDirectory = path, "midi", "mid", "rmi", "kar", "gz");
             MidiSelectionPanel.Refresh();
         }
 

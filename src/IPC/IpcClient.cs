@@ -13,7 +13,13 @@ namespace Bribenia.IPC {
 
         public IpcClient( ushort port ) {
             Client = new TcpClient();
-            Client.Connect( IPAddress.Loopback, port );
+            try {
+                Client.Connect( IPAddress.Loopback, port );
+            }
+            catch {
+                Client.Close();
+                throw;
+            }
             Stream = Client.GetStream();
         }
 

@@ -52,7 +52,9 @@ namespace Bribenia.IPC {
                 using ( NetworkStream stream = client.GetStream() ) {
                     try {
                         var opcodeBuf = new byte[ 2 ];
-                        stream.Read( opcodeBuf, 0, opcodeBuf.Length );
+                        for ( int got = 0, read; got < opcodeBuf.Length; got += read )
+                            if ( ( read = stream.Read( opcodeBuf, got, opcodeBuf.Length - got ) ) < 1 )
+                                break;
 
                         var opcode = (IpcOpcode)BitConverter.ToUInt16( opcodeBuf, 0 );
 
@@ -66,7 +68,7 @@ namespace Bribenia.IPC {
                         }
                     }
                     catch ( Exception ) {
-                        throw;
+                        // A broken connection or a failing handler loses only this message.
                     }
                 }
             }

@@ -65,8 +65,9 @@ namespace Bribenia.Resources {
             return img == null ? null : new Bitmap( img );
         }
         public static Icon LoadIcon( string name ) {
-            Stream img = Load( string.Format( ICON_NAME_FORMAT, name ) );
-            return img == null ? null : new Icon( img );
+            // An icon copies its data, so the stream can be closed at once.
+            using ( Stream img = Load( string.Format( ICON_NAME_FORMAT, name ) ) )
+                return img == null ? null : new Icon( img );
         }
 
         #endregion

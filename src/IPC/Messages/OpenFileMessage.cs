@@ -18,10 +18,12 @@ namespace Bribenia.IPC.Messages  {
         #region Message methods
 
         public override void Read( Stream source ) {
-            // Grab the length
+            // Grab the length, which a stream may hand over in pieces
             var length = new byte[ 4 ];
 
-            source.Read( length, 0, length.Length );
+            for ( int got = 0, read; got < length.Length; got += read )
+                if ( ( read = source.Read( length, got, length.Length - got ) ) < 1 )
+                    break;
 
             // A zero or negative length yields an empty path.
             int remaining = BitConverter.ToInt32( length, 0 );

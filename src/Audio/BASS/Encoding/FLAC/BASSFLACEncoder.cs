@@ -37,6 +37,8 @@ namespace Bribenia.Audio.BASS.Encoding.FLAC
       // The version is logged before it is checked, so a rejected library is still reported.
       BASSHelpers.PrintVersion("BASSenc_flac", testFlac);
       if (!BASSHelpers.CheckVersion(testFlac)) {
+        // No caller gets this encoder to dispose, so both libraries are freed here.
+        this.Dispose();
         throw new Exception("Invalid BASSenc_flac library version detected.");
       }
     }

@@ -41,6 +41,8 @@ namespace Bribenia.Audio.BASS.Encoding.Ogg
 
             if (!BASSHelpers.CheckVersion(og))
             {
+                // No caller gets this encoder to dispose, so both libraries are freed here.
+                this.Dispose();
                 throw new Exception("Invalid BASSenc_ogg library version detected.");
             }
         }

@@ -65,10 +65,10 @@ namespace Bribenia {
             // Force the use of composition style.
             if (m.Msg == WM_NCPAINT && FormBorderStyle == FormBorderStyle.None &&
                 HasComposition) {
-                int temp = DWMNCRP_ENABLED;
+                int policy = DWMNCRP_ENABLED;
 
                 // Enables non-client area rendering so the borderless window gets a composited frame.
-                DWMAPI.DwmSetWindowAttribute(Handle, DWMWA_NCRENDERING_POLICY, ref temp,
+                DWMAPI.DwmSetWindowAttribute(Handle, DWMWA_NCRENDERING_POLICY, ref policy,
                     Marshal.SizeOf(typeof(int)));
 
                 // A one-pixel margin is enough for the frame and its shadow to be drawn around a

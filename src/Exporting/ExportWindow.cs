@@ -966,9 +966,9 @@ namespace Bribenia.Exporting
 
                         // If the field changed the value it was given, the box turns red to show
                         // the input was not kept as typed.
-                        var val2 = Convert.ChangeType(field.Value, field.PropertyType);
+                        var storedValue = Convert.ChangeType(field.Value, field.PropertyType);
 
-                        nbValue.BackColor = val.Equals(val2) ? defColor : ErrorColour;
+                        nbValue.BackColor = val.Equals(storedValue) ? defColor : ErrorColour;
 
                         validateValue();
 

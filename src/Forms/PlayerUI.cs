@@ -156,9 +156,9 @@ namespace Bribenia.Forms
                 {
                     // The returned value is matched against known codes below. Any other value,
                     // including success, shows nothing.
-                    int pid = Program.StartNew(argList.ToArray(), null, null, true, false, false);
+                    int exitCode = Program.StartNew(argList.ToArray(), null, null, true, false, false);
                     string errorMessage = null;
-                    switch (pid)
+                    switch (exitCode)
                     {
                         case 514:
                             errorMessage = "Was unable to create an audio player instance. How are you even in the main UI?";

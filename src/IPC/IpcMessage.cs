@@ -12,7 +12,7 @@ namespace Bribenia.IPC {
         public IpcMessage() { }
 
         public virtual void Read( Stream source ) { }
-        public virtual void Write( Stream source ) { }
+        public virtual void Write( Stream destination ) { }
 
         /// <summary>
         /// Returns None when the type carries no IpcOpcodeAttribute.

@@ -46,13 +46,13 @@ namespace Bribenia.IPC.Messages  {
             }
         }
 
-        public override void Write( Stream source ) {
+        public override void Write( Stream destination ) {
             // The length counts UTF-8 bytes, not characters, matching what Read consumes.
             byte[] length = BitConverter.GetBytes( Encoding.UTF8.GetByteCount( Path ) );
             byte[] buffer = Encoding.UTF8.GetBytes( Path );
 
-            source.Write( length, 0, length.Length );
-            source.Write( buffer, 0, buffer.Length );
+            destination.Write( length, 0, length.Length );
+            destination.Write( buffer, 0, buffer.Length );
         }
 
         #endregion

@@ -35,11 +35,11 @@ namespace Bribenia.Audio.BASS.Encoding.Ogg
                 throw new Exception("Unable to load BASSenc_ogg library.");
             }
 
-            var og = BASS_Encode_OGG_GetVersion();
+            var version = BASS_Encode_OGG_GetVersion();
 
-            BASSHelpers.PrintVersion("BASSenc_ogg", og);
+            BASSHelpers.PrintVersion("BASSenc_ogg", version);
 
-            if (!BASSHelpers.CheckVersion(og))
+            if (!BASSHelpers.CheckVersion(version))
             {
                 // No caller gets this encoder to dispose, so both libraries are freed here.
                 this.Dispose();

@@ -38,9 +38,9 @@ namespace Bribenia.Audio.BASS.Encoding.Ogg
         /// </summary>
         public override IAudioEncoder CreateEncoder()
         {
-            var encoder = this.LoadBassEncLibrary();
-            var encoderOgg = NativeLibrary.Load(Libraries[1]);
-            return Activator.CreateInstance(EncoderType, new object[] { encoder, encoderOgg }) as IAudioEncoder;
+            var handle = this.LoadBassEncLibrary();
+            var handleOgg = NativeLibrary.Load(Libraries[1]);
+            return Activator.CreateInstance(EncoderType, new object[] { handle, handleOgg }) as IAudioEncoder;
         }
     }
 }

@@ -36,11 +36,11 @@ namespace Bribenia.Audio.BASS.Encoding.Opus
 
             // Calling into the library here also proves its entry points resolve before any track
             // is encoded.
-            var og = BASS_Encode_OPUS_GetVersion();
+            var version = BASS_Encode_OPUS_GetVersion();
 
-            BASSHelpers.PrintVersion("BASSenc_opus", og);
+            BASSHelpers.PrintVersion("BASSenc_opus", version);
 
-            if (!BASSHelpers.CheckVersion(og))
+            if (!BASSHelpers.CheckVersion(version))
             {
                 throw new Exception("Invalid BASSenc_opus library version detected.");
             }

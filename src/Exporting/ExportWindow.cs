@@ -907,9 +907,7 @@ namespace Bribenia.Exporting
                     {
                         // Converts the chosen range entry back to the field's own property type
                         // before storing it.
-                        object val = Convert.ChangeType(nrfr.Range[nsSlider.Value], field.PropertyType);
-
-                        field.Value = val;
+                        field.Value = Convert.ChangeType(nrfr.Range[nsSlider.Value], field.PropertyType);
 
                         nsValue.Text = string.Format(field.FormatString, field.Value);
 

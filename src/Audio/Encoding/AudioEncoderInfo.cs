@@ -11,7 +11,7 @@ namespace Bribenia.Audio.Encoding
     /// Empty by default, so MissingLibraries returns nothing for encoders with no native
     /// dependencies.
     /// </summary>
-    public virtual string[] Libraries => new string[0] { };
+    public virtual string[] Libraries => new string[0];
     public virtual string FileExtension => string.Empty;
 
     public abstract Type EncoderType { get; }
